@@ -6,9 +6,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading;
 using System.Drawing;
-using UFIO = ArcSoft.WebAlbumPrinting.JPlug.UFIOPluginWrapper;
 using WIC = System.Windows.Media.Imaging;
-using GFShare.SignedUI;
 using Cyrofen.GoldenGate.PluginCommon;
 using Cyrofen.GoldenGate.SharedUI;
 
@@ -192,7 +190,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 if (imedia.MediaType == MediaType.Audio ||
                     imedia.MediaType == MediaType.Video)
                 {
-                    string path = imedia.Uri.AbsolutePath;
+                    string path = new Uri(imedia.Uri).AbsolutePath;
                     numCurrentCharsInPath = path.Length;
                     if (numCurrentCharsInPath > 1700) //not sure about the real number, so enlarge it.
                     {

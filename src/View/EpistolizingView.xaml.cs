@@ -71,31 +71,31 @@ namespace Cyrofen.GoldenGate.Share.Email.View
                 // view never holds a reference to its view model; the handler for this command is
                 // outside this file.
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    Button.VisibilityProperty, "BackButtonVisibility", BindingMode.TwoWay, x_back), sender);
+                    Button.VisibilityProperty, "BackButtonVisibility", BindingMode.TwoWay, x_back), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    TextBox.TextProperty, "To", BindingMode.TwoWay, x_Receiver), sender);
+                    TextBox.TextProperty, "To", BindingMode.TwoWay, x_Receiver), sender as IInputElement);
                 // OneWayToSource: the view model only receives the highlighted contact and never
                 // drives the selection.
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    ListBox.SelectedItemProperty, "SelectedTo", BindingMode.OneWayToSource, x_contacts), sender);
+                    ListBox.SelectedItemProperty, "SelectedTo", BindingMode.OneWayToSource, x_contacts), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    Popup.IsOpenProperty, "IsToCandidateWindowPopedup", BindingMode.TwoWay, x_contactsWindow), sender);
+                    Popup.IsOpenProperty, "IsToCandidateWindowPopedup", BindingMode.TwoWay, x_contactsWindow), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    TextBox.TextProperty, "Subject", BindingMode.TwoWay, x_Subject), sender);
+                    TextBox.TextProperty, "Subject", BindingMode.TwoWay, x_Subject), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    ListBox.ItemsSourceProperty, "AttachmentList", BindingMode.TwoWay, Preview_Attach), sender);
+                    ListBox.ItemsSourceProperty, "AttachmentList", BindingMode.TwoWay, Preview_Attach), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    ListBox.SelectedItemProperty, "SelectedAttachment", BindingMode.TwoWay, Preview_Attach), sender);
+                    ListBox.SelectedItemProperty, "SelectedAttachment", BindingMode.TwoWay, Preview_Attach), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    TextBlock.TextProperty, "MailSizeInfo", BindingMode.TwoWay, MAILSIZE_TEXTBOX), sender);
+                    TextBlock.TextProperty, "MailSizeInfo", BindingMode.TwoWay, MAILSIZE_TEXTBOX), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    UIElement.VisibilityProperty, "SizeExceededWarningVisibility", BindingMode.TwoWay, Warning_MailSize), sender);
+                    UIElement.VisibilityProperty, "SizeExceededWarningVisibility", BindingMode.TwoWay, Warning_MailSize), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    ContentControl.ContentProperty, "NextButtonText", BindingMode.TwoWay, x_next), sender);
+                    ContentControl.ContentProperty, "NextButtonText", BindingMode.TwoWay, x_next), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    UIElement.IsEnabledProperty, "IsNextButtonEnabled", BindingMode.TwoWay, x_next), sender);
+                    UIElement.IsEnabledProperty, "IsNextButtonEnabled", BindingMode.TwoWay, x_next), sender as IInputElement);
                 EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                    UIElement.VisibilityProperty, "AttachmentPanelVisibility", BindingMode.TwoWay, Preview_Attach_Border), sender);
+                    UIElement.VisibilityProperty, "AttachmentPanelVisibility", BindingMode.TwoWay, Preview_Attach_Border), sender as IInputElement);
                 // These bindings are added here, not in the constructor, so the ClearDataReference
                 // handler's call to CommandBindings.Clear removes them together with the
                 // constructor ones.
@@ -231,9 +231,9 @@ namespace Cyrofen.GoldenGate.Share.Email.View
         private void x_Body_Loaded(object sender, RoutedEventArgs e)
         {
             EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                FlowDocument.PageWidthProperty, "VisibleLetterWidth", BindingMode.TwoWay, x_Body.Document), sender);
+                FlowDocument.PageWidthProperty, "VisibleLetterWidth", BindingMode.TwoWay, x_Body.Document), sender as IInputElement);
             EpistolizingCommand.RequestDataBindingCommand.Execute(new BindingParameter(
-                FrameworkElement.WidthProperty, "ActualLetterWidth", BindingMode.TwoWay, x_Body), sender);
+                FrameworkElement.WidthProperty, "ActualLetterWidth", BindingMode.TwoWay, x_Body), sender as IInputElement);
         }
 
         private void x_Body_TextChanged(object sender, TextChangedEventArgs e)
@@ -244,14 +244,14 @@ namespace Cyrofen.GoldenGate.Share.Email.View
             {
                 return;
             }
-            EpistolizingCommand.DeleteEmbedCommand.Execute(x_Body, sender);
+            EpistolizingCommand.DeleteEmbedCommand.Execute(x_Body, sender as IInputElement);
         }       
 
         private void x_Body_LayoutUpdated(object sender, EventArgs e)
         {
             // Fires on every layout pass, so the command's handler must be cheap and must not
             // itself trigger layout, or a loop could follow.
-            EpistolizingCommand.LetterWidthChangedCommand.Execute(x_ScrollViewer.ViewportWidth, sender);
+            EpistolizingCommand.LetterWidthChangedCommand.Execute(x_ScrollViewer.ViewportWidth, sender as IInputElement);
         }
 
         private void x_Body_RequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
@@ -261,17 +261,17 @@ namespace Cyrofen.GoldenGate.Share.Email.View
 
         private void x_next_Click(object sender, RoutedEventArgs e)
         {
-            StateCommand.NextCommand.Execute(null, sender);
+            StateCommand.NextCommand.Execute(null, sender as IInputElement);
         }
 
         private void x_cancel_Click(object sender, RoutedEventArgs e)
         {
-            StateCommand.CancelCommand.Execute(null, sender);
+            StateCommand.CancelCommand.Execute(null, sender as IInputElement);
         }
 
         private void x_Receiver_TextChanged(object sender, TextChangedEventArgs e)
         {
-            EpistolizingCommand.RevealCandidateContactsCommand.Execute(this.x_Receiver.Text, sender);
+            EpistolizingCommand.RevealCandidateContactsCommand.Execute(this.x_Receiver.Text, sender as IInputElement);
         }
 
         private void x_Receiver_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -290,7 +290,7 @@ namespace Cyrofen.GoldenGate.Share.Email.View
 
         private void x_back_Click(object sender, RoutedEventArgs e)
         {
-            StateCommand.BackCommand.Execute(null, sender);
+            StateCommand.BackCommand.Execute(null, sender as IInputElement);
         }
 
         private void x_contactsWindow_MouseUp(object sender, MouseButtonEventArgs e)
@@ -298,7 +298,7 @@ namespace Cyrofen.GoldenGate.Share.Email.View
             // Focus goes back to the receiver first so typing can continue after a contact is
             // picked with the mouse.
             this.x_Receiver.Focus();
-            EpistolizingCommand.AddReciverCommand.Execute(this.x_contacts.SelectedItem, sender);
+            EpistolizingCommand.AddReciverCommand.Execute(this.x_contacts.SelectedItem, sender as IInputElement);
             e.Handled = true;
         }
 

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using Cyrofen.GoldenGate.Share.Email;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Email.Tests
+{
+    /// <summary>
+    /// The Remember settings, stored through EngineModel as SettingViewModel stores them.
+    /// </summary>
+    public class SettingsRegistryTests
+    {
+        private const string Root = "CYROFEN\\Common\\Email";
+
+        public SettingsRegistryTests()
+        {
+            // Under Mono HKCU\Software does not exist until something creates it.
+            Registry.CurrentUser.CreateSubKey("Software").Close();
+            Registry.CurrentUser.DeleteSubKeyTree("Software\\" + Root, false);
+            if (EngineModel.GetInstance() == null)
+            {
+                EngineModel.CreateInstance();
+            }
+        }
+
+        [Fact]
+        public void RememberedSettingsComeBackAndAreNotStoredInPlainText()
+        {
+            EngineModel engine = EngineModel.GetInstance();
+            var defaults = new Dictionary<string, string>
+            {
+                { "IsChecked", "0" }, { "UserName", "" }, { "Password", "" }, { "MailMode", "Embed" },
+            };
+            Assert.True(engine.CreateRegistry(Root, defaults));
+
+            var current = new Dictionary<string, string>
+            {
+                { "IsChecked", "1" }, { "UserName", "someone" }, { "Password", "secret" }, { "MailMode", "Attach" },
+            };
+            Assert.True(engine.WriteRegistry(Root, current));
+
+            var read = new Dictionary<string, string>
+            {
+                { "IsChecked", "" }, { "UserName", "" }, { "Password", "" }, { "MailMode", "" },
+            };
+            Assert.True(engine.ReadRegistry(Root, read));
+            Assert.Equal(current, read);
+
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\" + Root))
+            {
+                Assert.NotEqual("secret", key.GetValue("Password"));
+            }
+        }
+    }
+}
