@@ -14,6 +14,8 @@ namespace Email.Tests
     {
         private const string Root = "CYROFEN\\Common\\Email";
 
+        private readonly EngineModel engine;
+
         public SettingsRegistryTests()
         {
             // Under Mono HKCU\Software does not exist until something creates it.
@@ -23,12 +25,13 @@ namespace Email.Tests
             {
                 EngineModel.CreateInstance();
             }
+
+            engine = EngineModel.GetInstance();
         }
 
         [Fact]
         public void RememberedSettingsComeBackAndAreNotStoredInPlainText()
         {
-            EngineModel engine = EngineModel.GetInstance();
             var defaults = new Dictionary<string, string>
             {
                 { "IsChecked", "0" }, { "UserName", "" }, { "Password", "" }, { "MailMode", "Embed" },
@@ -52,6 +55,39 @@ namespace Email.Tests
             {
                 Assert.NotEqual("secret", key.GetValue("Password"));
             }
+        }
+
+        [Fact]
+        public void CreateKeepsStoredValuesAndWriteChangesOnlyExistingNames()
+        {
+            engine.CreateRegistry(Root, new Dictionary<string, string> { { "UserName", "first" } });
+            Assert.True(engine.CreateRegistry(Root, new Dictionary<string, string> { { "UserName", "second" }, { "MailMode", "Embed" } }));
+            Assert.True(engine.WriteRegistry(Root, new Dictionary<string, string> { { "MailMode", "Attach" }, { "PhotoSize", "Large" } }));
+
+            var read = new Dictionary<string, string> { { "UserName", "" }, { "MailMode", "" }, { "PhotoSize", "unread" } };
+            engine.ReadRegistry(Root, read);
+            Assert.Equal("first", read["UserName"]);
+            Assert.Equal("Attach", read["MailMode"]);
+            Assert.Equal("unread", read["PhotoSize"]);
+        }
+
+        [Fact]
+        public void ReadRefusesAValueThatIsNotItsCiphertext()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\" + Root))
+            {
+                key.SetValue("UserName", "plain text");
+            }
+
+            Assert.False(engine.ReadRegistry(Root, new Dictionary<string, string> { { "UserName", "" } }));
+        }
+
+        [Fact]
+        public void NoDictionaryFails()
+        {
+            Assert.False(engine.CreateRegistry(Root, null));
+            Assert.False(engine.ReadRegistry(Root, null));
+            Assert.False(engine.WriteRegistry(Root, null));
         }
     }
 }
