@@ -83,6 +83,8 @@ namespace Cyrofen.GoldenGate.Share.Email.View
 				
 				SettingCommand.RequestDataBindingCommand.Execute(new BindingParameter(TextBlock.VisibilityProperty, "EstimatedMailSizeVisibility", BindingMode.TwoWay, TEXTBLOCK_EstimatedMailSize), target);
 				SettingCommand.RequestDataBindingCommand.Execute(new BindingParameter(TextBlock.TextProperty, "EstimatedMailSize", BindingMode.TwoWay, TEXTBLOCK_EstimatedMailSize), target);
+				SettingCommand.RequestDataBindingCommand.Execute(new BindingParameter(Button.ContentProperty, "NextButtonText", BindingMode.OneWay, _next), target);
+				SettingCommand.RequestDataBindingCommand.Execute(new BindingParameter(Button.ToolTipProperty, "NextButtonToolTip", BindingMode.OneWay, _next), target);
 
 
 				// Command bindings are added here, not in the constructor, so they are registered
