@@ -65,7 +65,7 @@ namespace Cyrofen.GoldenGate.Share.Email
 
         #region Member
 
-        private string encryptorKey = "GOLDGATE"; //DES takes a key of exactly eight ASCII characters
+        private string encryptorKey = "EMAILKEY"; //DES takes a key of exactly eight ASCII characters
         public int MAX_PATH = 260; 
         public int REASONABLE_PATH = 100; 
 
