@@ -61,8 +61,10 @@ namespace Example
             };
             window.Loaded += (sender, e) =>
             {
+                // The host filters the tray only when it launches the plug-in over it.
                 string message = string.Empty;
-                if (plugin.IsFilterMsg(host.WorkspaceController.MediaTrayItemCollection, ref message))
+                if (purpose == ExecutePurpose.Launch && items.Count > 0
+                    && plugin.IsFilterMsg(host.WorkspaceController.MediaTrayItemCollection, ref message))
                 {
                     host.MessageBox.Show(message, window.Title, MessageBoxImage.Information, MessageBoxButton.OK);
                     ended = true;

@@ -251,9 +251,9 @@ namespace Cyrofen.GoldenGate.Share.Email
                 // bound. For example, with a bound of 960, a 4000 x 3000 photo is resized while a
                 // 800 x 600 one is not.
                 int boxSize = (int)e.OptionData == 0 || itemSource.Width < (int)e.OptionData && itemSource.Height < (int)e.OptionData ? 0 : (int)e.OptionData;
-                // The width is worked out from the same bound, so it matches the size the resize
-                // step produces.
-                int widthAfter = EngineModel.GetInstance().GetEmbedConvertedImageWidth(itemSource.Width, itemSource.Height, boxSize);
+                // The width is worked out from the chosen bound, so it matches the size the resize
+                // step produces: an image below the bound keeps its width.
+                int widthAfter = EngineModel.GetInstance().GetEmbedConvertedImageWidth(itemSource.Width, itemSource.Height, (int)e.OptionData);
 
                 TraceEx.WriteLine(
                          @"Converting now... (Options setting: e.OptionData " + (int)e.OptionData + ")",
