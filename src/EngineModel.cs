@@ -90,18 +90,20 @@ namespace Cyrofen.GoldenGate.Share.Email
             string strKey = @"SOFTWARE\Clients\Mail\";
             try
             {//Find the default mail software in the machine
-                RegistryKey currentKey = Registry.CurrentUser.OpenSubKey(strKey, false);
-                if (currentKey == null)
-                    throw new Exception("The specified key not found: " + strKey);
-                // The empty value name reads the key's (Default) value. When that value is absent,
-                // the resource string is returned instead.
-                string defaultMailClientName = currentKey.GetValue(string.Empty
-                    , ResourceLoader.LoadString("DefaultMailClient")) as string;
-                
-                //Check if there is (Default) exists.
-                if ((String.IsNullOrEmpty(defaultMailClientName)) || (defaultMailClientName == string.Empty))
-                    throw new Exception("There is no mail software, (Default), under the subkey: " + strKey);
-                return defaultMailClientName;
+                using (RegistryKey currentKey = Registry.CurrentUser.OpenSubKey(strKey, false))
+                {
+                    if (currentKey == null)
+                        throw new Exception("The specified key not found: " + strKey);
+                    // The empty value name reads the key's (Default) value. When that value is absent,
+                    // the resource string is returned instead.
+                    string defaultMailClientName = currentKey.GetValue(string.Empty
+                        , ResourceLoader.LoadString("DefaultMailClient")) as string;
+
+                    //Check if there is (Default) exists.
+                    if ((String.IsNullOrEmpty(defaultMailClientName)) || (defaultMailClientName == string.Empty))
+                        throw new Exception("There is no mail software, (Default), under the subkey: " + strKey);
+                    return defaultMailClientName;
+                }
             }
             catch (Exception e)
             {
@@ -124,20 +126,22 @@ namespace Cyrofen.GoldenGate.Share.Email
             string strKey = @"SOFTWARE\Clients\Mail\";
             try
             {//Find the default mail software in the machine
-                RegistryKey currentKey = Registry.LocalMachine.OpenSubKey(strKey, false);
-                if (currentKey == null)
-                    throw new Exception("The specified key not found: " + strKey);
+                using (RegistryKey currentKey = Registry.LocalMachine.OpenSubKey(strKey, false))
+                {
+                    if (currentKey == null)
+                        throw new Exception("The specified key not found: " + strKey);
 
-                //Check if there is any mail software exists.
-                string[] mailSoftwareKeys = currentKey.GetValueNames();
-                if (mailSoftwareKeys.Length == 0)
-                    throw new Exception("There is no values in the specified key: " + strKey);
-                //Check if there is (Default) exists.
-                string defaultMailClientName = currentKey.GetValue(string.Empty) as string;
-                if ((String.IsNullOrEmpty(defaultMailClientName)) || (defaultMailClientName == string.Empty))
-                    throw new Exception("There is no mail software, (Default), under the subkey: " + strKey);
+                    //Check if there is any mail software exists.
+                    string[] mailSoftwareKeys = currentKey.GetValueNames();
+                    if (mailSoftwareKeys.Length == 0)
+                        throw new Exception("There is no values in the specified key: " + strKey);
+                    //Check if there is (Default) exists.
+                    string defaultMailClientName = currentKey.GetValue(string.Empty) as string;
+                    if ((String.IsNullOrEmpty(defaultMailClientName)) || (defaultMailClientName == string.Empty))
+                        throw new Exception("There is no mail software, (Default), under the subkey: " + strKey);
 
-                return true;
+                    return true;
+                }
             }
             catch (Exception e)
             {
@@ -164,14 +168,16 @@ namespace Cyrofen.GoldenGate.Share.Email
         {
             try
             {
-                RegistryKey rootKey = Registry.CurrentUser.OpenSubKey("Software", true);
-                RegistryKey subTreeKey = rootKey.CreateSubKey(subKey);
-                foreach (KeyValuePair<string, string> kvp in subKeyValue)
+                using (RegistryKey rootKey = Registry.CurrentUser.OpenSubKey("Software", true))
+                using (RegistryKey subTreeKey = rootKey.CreateSubKey(subKey))
                 {
-                    if (subTreeKey.GetValue(kvp.Key) == null)
-                        subTreeKey.SetValue(kvp.Key, Encryptor.Encrypt(kvp.Value, encryptorKey));
+                    foreach (KeyValuePair<string, string> kvp in subKeyValue)
+                    {
+                        if (subTreeKey.GetValue(kvp.Key) == null)
+                            subTreeKey.SetValue(kvp.Key, Encryptor.Encrypt(kvp.Value, encryptorKey));
+                    }
+                    return true;
                 }
-                return true;
             }
             catch (Exception e)
             {
@@ -191,19 +197,21 @@ namespace Cyrofen.GoldenGate.Share.Email
                 return false;
             try
             {
-                RegistryKey rootKey = Registry.CurrentUser.OpenSubKey("Software", true);
-                RegistryKey subTreeKey = rootKey.CreateSubKey(subKey);
-                string temp = string.Empty;
-                string[] existKeys = subTreeKey.GetValueNames();
-                foreach (string info in existKeys)
+                using (RegistryKey rootKey = Registry.CurrentUser.OpenSubKey("Software", true))
+                using (RegistryKey subTreeKey = rootKey.CreateSubKey(subKey))
                 {
-                    if (subKeyValue.ContainsKey(info))
+                    string temp = string.Empty;
+                    string[] existKeys = subTreeKey.GetValueNames();
+                    foreach (string info in existKeys)
                     {
-                        temp = Encryptor.Decrypt((string)subTreeKey.GetValue(info), encryptorKey);
-                        subKeyValue[info] = temp;
+                        if (subKeyValue.ContainsKey(info))
+                        {
+                            temp = Encryptor.Decrypt((string)subTreeKey.GetValue(info), encryptorKey);
+                            subKeyValue[info] = temp;
+                        }
                     }
+                    return true;
                 }
-                return true;
             }
             catch (Exception e)
             {
@@ -222,14 +230,16 @@ namespace Cyrofen.GoldenGate.Share.Email
                 return false;
             try
             {
-                RegistryKey rootKey = Registry.CurrentUser.OpenSubKey("Software", true);
-                RegistryKey subTreeKey = rootKey.CreateSubKey(subKey);
-                foreach (KeyValuePair<string, string> kvp in subKeyValue)
+                using (RegistryKey rootKey = Registry.CurrentUser.OpenSubKey("Software", true))
+                using (RegistryKey subTreeKey = rootKey.CreateSubKey(subKey))
                 {
-                    if (subTreeKey.GetValue(kvp.Key) != null)
-                        subTreeKey.SetValue(kvp.Key, Encryptor.Encrypt(kvp.Value, encryptorKey));
+                    foreach (KeyValuePair<string, string> kvp in subKeyValue)
+                    {
+                        if (subTreeKey.GetValue(kvp.Key) != null)
+                            subTreeKey.SetValue(kvp.Key, Encryptor.Encrypt(kvp.Value, encryptorKey));
+                    }
+                    return true;
                 }
-                return true;
             }
             catch (Exception e)
             {

@@ -15,16 +15,18 @@ namespace Cyrofen.GoldenGate.Share.Email
         /// </summary>
         public static void InitializeRegistrysetting()
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
-            RegistryKey rKey = rk.CreateSubKey(@"CYROFEN\Common\Email");
-            if (rKey.ValueCount != 6)
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey rKey = rk.CreateSubKey(@"CYROFEN\Common\Email"))
             {
-                rKey.SetValue("IsChecked", Encryptor.Encrypt("0", sKey));
-                rKey.SetValue("UserName", Encryptor.Encrypt("", sKey));
-                rKey.SetValue("Password", Encryptor.Encrypt("", sKey));
-                rKey.SetValue("ServiceSelectedIndex", Encryptor.Encrypt("0", sKey));
-                rKey.SetValue("MailMode", Encryptor.Encrypt("0", sKey));
-                rKey.SetValue("PhotoSizeIndex", Encryptor.Encrypt("2", sKey));
+                if (rKey.ValueCount != 6)
+                {
+                    rKey.SetValue("IsChecked", Encryptor.Encrypt("0", sKey));
+                    rKey.SetValue("UserName", Encryptor.Encrypt("", sKey));
+                    rKey.SetValue("Password", Encryptor.Encrypt("", sKey));
+                    rKey.SetValue("ServiceSelectedIndex", Encryptor.Encrypt("0", sKey));
+                    rKey.SetValue("MailMode", Encryptor.Encrypt("0", sKey));
+                    rKey.SetValue("PhotoSizeIndex", Encryptor.Encrypt("2", sKey));
+                }
             }
         }
 
@@ -33,19 +35,21 @@ namespace Cyrofen.GoldenGate.Share.Email
         /// </summary>
         public static void ReadRegistry(out bool _rememberMe, out string _account, out string _password)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
-            RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email");
-            if (Encryptor.Decrypt((string)rKey.GetValue("IsChecked"), sKey) == "1")
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email"))
             {
-                _rememberMe = true;
-                _account = Encryptor.Decrypt((string)rKey.GetValue("UserName"), sKey);
-                _password = Encryptor.Decrypt((string)rKey.GetValue("PassWord"), sKey);
-            }
-            else
-            {
-                _rememberMe = false;
-                _account = "";
-                _password = "";
+                if (Encryptor.Decrypt((string)rKey.GetValue("IsChecked"), sKey) == "1")
+                {
+                    _rememberMe = true;
+                    _account = Encryptor.Decrypt((string)rKey.GetValue("UserName"), sKey);
+                    _password = Encryptor.Decrypt((string)rKey.GetValue("PassWord"), sKey);
+                }
+                else
+                {
+                    _rememberMe = false;
+                    _account = "";
+                    _password = "";
+                }
             }
         }
 
@@ -54,9 +58,9 @@ namespace Cyrofen.GoldenGate.Share.Email
         /// </summary>
         public static void ReadRegistry(string RegistryName, out int readvalue)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
-            RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email");
-            readvalue = Convert.ToInt32(Encryptor.Decrypt((string)rKey.GetValue(RegistryName), sKey));
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email"))
+                readvalue = Convert.ToInt32(Encryptor.Decrypt((string)rKey.GetValue(RegistryName), sKey));
         }
 
         /// <summary>
@@ -64,17 +68,19 @@ namespace Cyrofen.GoldenGate.Share.Email
         /// </summary>
         public static void WriteRegistry(bool _rememberMe, string _account, string _password)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
-            RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email", true);
-            if (_rememberMe)
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email", true))
             {
-                rKey.SetValue("IsChecked", Encryptor.Encrypt("1", sKey));
-                rKey.SetValue("UserName", Encryptor.Encrypt(_account, sKey));
-                rKey.SetValue("Password", Encryptor.Encrypt(_password, sKey));
-            }
-            else
-            {
-                rKey.SetValue("IsChecked", Encryptor.Encrypt("0", sKey));
+                if (_rememberMe)
+                {
+                    rKey.SetValue("IsChecked", Encryptor.Encrypt("1", sKey));
+                    rKey.SetValue("UserName", Encryptor.Encrypt(_account, sKey));
+                    rKey.SetValue("Password", Encryptor.Encrypt(_password, sKey));
+                }
+                else
+                {
+                    rKey.SetValue("IsChecked", Encryptor.Encrypt("0", sKey));
+                }
             }
         }
 
@@ -83,9 +89,9 @@ namespace Cyrofen.GoldenGate.Share.Email
         /// </summary>
         public static void WriteRegistry(string RegistryName, int writevalue)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
-            RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email",true);
-            rKey.SetValue(RegistryName, Encryptor.Encrypt(writevalue.ToString(), sKey));
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey rKey = rk.OpenSubKey(@"CYROFEN\Common\Email",true))
+                rKey.SetValue(RegistryName, Encryptor.Encrypt(writevalue.ToString(), sKey));
         }
     }
 }

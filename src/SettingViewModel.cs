@@ -457,11 +457,10 @@ namespace Cyrofen.GoldenGate.Share.Email
             Account = registerRecord["UserName"];
             SettingCommand.SetPasswordCommand.Execute(registerRecord["Password"], view);
 
-            // The saved service is matched by protocol, so the first entry with that protocol
-            // wins; with no match the first listed service is used.
+            // The saved service is matched by name; with no match the first listed service is used.
             foreach (MailService item in serviceProviderList)
             {
-                if (item.Protocal == (string)registerRecord["MailService"])
+                if (item.Name == (string)registerRecord["MailService"])
                 {
                     SelectedMailService = item;
                     break;
@@ -511,7 +510,7 @@ namespace Cyrofen.GoldenGate.Share.Email
             {
                 // Throws if no service is selected; the catch only traces the error, so nothing is
                 // saved then.
-                registerRecord["MailService"] = selectedMailService.Protocal;
+                registerRecord["MailService"] = selectedMailService.Name;
                 registerRecord["MailMode"] = isEmbedChecked ? "Embed" : "Attach";
                 registerRecord["PhotoSize"] = selectedResizedDimension;
                 registerRecord["IsChecked"] = isRememberChecked ? "1" : "0";
@@ -669,7 +668,6 @@ namespace Cyrofen.GoldenGate.Share.Email
                             break;
                     }
                 }
-                reader = null;
             }
             catch (FormatException e)
             {
@@ -681,7 +679,11 @@ namespace Cyrofen.GoldenGate.Share.Email
             }
             catch (Exception e)
             {
-                string.Format(ResourceLoader.LoadString("FailToReadSmtpcfg"), e.Message);
+                TraceEx.WriteLine(string.Format(ResourceLoader.LoadString("FailToReadSmtpcfg"), e.Message), ResourceLoader.LoadString("ProjectTitle"));
+            }
+            finally
+            {
+                reader.Close();
             }
         }
 

@@ -25,8 +25,8 @@ namespace Cyrofen.GoldenGate.Share.Email.View
 		public SettingView()
 		{
 
-			// Any exception thrown while the XAML is built or the handlers are wired is caught and
-			// dropped, so construction never fails. The control may then be only partly wired.
+			// Any exception thrown while the XAML is built or the handlers are wired is passed on to
+			// the caller, so no partly wired control is returned.
 			try
 			{
 				initialized = false;
@@ -40,6 +40,7 @@ namespace Cyrofen.GoldenGate.Share.Email.View
 			catch (Exception e)
 			{
 				String errorMsg = e.Message;
+				throw;
 			}
 		}
 
@@ -119,6 +120,7 @@ namespace Cyrofen.GoldenGate.Share.Email.View
 		/// </summary>
 		private void ClearDataReferenceCommand_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
+			BindingOperations.ClearAllBindings(_MailSetting);
 			BindingOperations.ClearAllBindings(_Account);
 			BindingOperations.ClearAllBindings(_providerList);
 			BindingOperations.ClearAllBindings(_accountText);
@@ -131,6 +133,7 @@ namespace Cyrofen.GoldenGate.Share.Email.View
 			BindingOperations.ClearAllBindings(Warning_PassWord);
 			BindingOperations.ClearAllBindings(Warning_Message);
 			BindingOperations.ClearAllBindings(WarningMessagePopup);
+			BindingOperations.ClearAllBindings(TEXTBLOCK_EstimatedMailSize);
 			this.Loaded -= new RoutedEventHandler(SettingView_Loaded);
 			_accountText.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(_accountText_IsVisibleChanged);
 			_passwordText.PasswordChanged -= new RoutedEventHandler(_passwordText_PasswordChanged);
