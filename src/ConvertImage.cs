@@ -141,6 +141,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 return;
             }
 
+            UFIOImageItem imageSource = null;
             try
             {
                 // total size = source file size + 10MB additional space
@@ -197,12 +198,14 @@ namespace Cyrofen.GoldenGate.Share.Email
                 }
 
                 // Keeps the name up to the last dot and adds ".jpg", so "IMG_01.png" becomes
-                // "IMG_01.jpg" in the temp folder. Two sources with the same name overwrite each
-                // other's output.
-                fileName = fileName.Substring(0, fileName.LastIndexOf("."));
-                dst = ExternalService.GetInstance().TempPath + fileName + ".jpg";
+                // "IMG_01.jpg" in a temp folder of the item's media ID, so two sources with the
+                // same name keep their own output.
+                fileName = Path.GetFileNameWithoutExtension(fileName);
+                dst = ExternalService.GetInstance().TempPath + itemSource.MediaId + @"\";
+                Directory.CreateDirectory(dst);
+                dst += fileName + ".jpg";
                 
-                UFIOImageItem imageSource = new UFIOImageItem(((IMediaBase)itemSource).Uri);
+                imageSource = new UFIOImageItem(((IMediaBase)itemSource).Uri);
                 if (imageSource == null)
                 {     
                     TraceEx.WriteLine(
@@ -266,8 +269,8 @@ namespace Cyrofen.GoldenGate.Share.Email
                 TraceEx.WriteLine(
                         @"Converting now... (Start to convert and save the image)",
                         ResourceLoader.LoadString("ProjectTitle"));
-                // The result is only logged; the file checks below decide whether the conversion
-                // failed.
+                // A failed save stops the conversion, so a file left from an earlier conversion is
+                // not taken as its output; the file checks below catch a save that left no data.
                 bool success = imageSource.ResizeImageAndSaveAs(dst, (int)boxSize, UFIOIMG_FILE_FORMAT.UFIO_FORMAT_JPEG);
 
                 if (!success)
@@ -275,6 +278,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                     TraceEx.WriteLine(
                         @"Converting now... (Image not saved. Error code: " + imageSource.ErrInfo.GetLastErrCode() + @")",
                         ResourceLoader.LoadString("ProjectTitle"));
+                    throw new FileNotFoundException(string.Format(ResourceLoader.LoadString("FailConvertFile"), ((IMediaBase)itemSource).Uri));
                 }
                 else
                 {
@@ -311,7 +315,6 @@ namespace Cyrofen.GoldenGate.Share.Email
                 // Setting LocalPath resets the item's cached data, so it must happen after the
                 // item is made and before anything reads from it.
                 itemTarget.LocalPath = dst;
-                imageSource = null;
 
                 OnProgressChanged(50, string.Format(ResourceLoader.LoadString("ConvertingPhoto"), ((IMediaBase)itemSource).Uri));
             }
@@ -345,6 +348,8 @@ namespace Cyrofen.GoldenGate.Share.Email
             }
             finally
             {
+                if (imageSource != null)
+                    imageSource.Dispose();
                 // Logs the stored message without reading LastErrorMessage, which would clear it
                 // before the caller sees it.
                 TraceEx.WriteLine(

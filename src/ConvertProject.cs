@@ -166,6 +166,11 @@ namespace Cyrofen.GoldenGate.Share.Email
 
                 OnProgressChanged(0, ResourceLoader.LoadString("ConvertingProjects"));
 
+                // The pages go to a folder of the item's media ID, so two items with the same
+                // caption keep their own files.
+                string folder = ExternalService.GetInstance().TempPath + itemSource.MediaId + @"\";
+                Directory.CreateDirectory(folder);
+
                 // Each page becomes its own JPEG, and pages are linked as a chain through
                 // InnerPage, first page at the head.
                 for (int index = 0; index < presentation.TotalPageCount; index++)
@@ -206,8 +211,8 @@ namespace Cyrofen.GoldenGate.Share.Email
 
                     string path = itemSource.Caption;
                     // The page file is named from the caption and the zero-based index, such as
-                    // "Deck_page_0.jpg"; two items with the same caption write to the same files.
-                    path = ExternalService.GetInstance().TempPath + path + "_page_" + index + ".jpg";
+                    // "Deck_page_0.jpg".
+                    path = folder + path + "_page_" + index + ".jpg";
                     this.SaveJpegImage(path, page);                    
                     if (current == null)
                     {
@@ -232,9 +237,10 @@ namespace Cyrofen.GoldenGate.Share.Email
             }
             catch (Exception e)
             {
-                // Any failure, including cancel, only sets the message; pages already written stay
-                // in the temp folder and itemTarget may already hold part of the chain.
+                // Any failure, including cancel, sets the message and drops the partial chain;
+                // pages already written stay in the temp folder.
                 this.lastErrorMessage = e.Message;
+                itemTarget = null;
             }
         }
         

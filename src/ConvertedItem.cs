@@ -70,13 +70,13 @@ namespace Cyrofen.GoldenGate.Share.Email
         #region Virtual methods
         virtual protected string CreateThumbnail()
         {
-            // The path is lower-cased and ".jpg" replaced by "_t.jpg"; for any other extension the
-            // result equals the source path, so the resize writes over the original file.
-            string tPath = this.localPath.ToLower().Replace(".jpg", "_t.jpg");
+            // The extension is replaced by "_t.jpg", so "a.jpg" or "a.png" gives "a_t.jpg" beside
+            // the file and never the file itself.
+            string tPath = Path.ChangeExtension(this.localPath, null) + "_t.jpg";
 
-            UFIOImageItem img = new UFIOImageItem(localPath);
-            img.ResizeImageAndSaveAs(tPath, this.ThumbnailMaxDimension, 
-                UFIOIMG_FILE_FORMAT.UFIOIMG_FILE_FORMAT_JPEG);
+            using (UFIOImageItem img = new UFIOImageItem(localPath))
+                img.ResizeImageAndSaveAs(tPath, this.ThumbnailMaxDimension, 
+                    UFIOIMG_FILE_FORMAT.UFIOIMG_FILE_FORMAT_JPEG);
             return tPath;
         }
         # endregion

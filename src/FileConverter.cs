@@ -169,10 +169,11 @@ namespace Cyrofen.GoldenGate.Share.Email
             // The maximum is rebuilt from zero so that totals from an earlier call do not carry
             // over. Each item counts for 100 units.
             progressBar.Maximum = 0;
+            progressStep = 0;
 
-            foreach( IList<IMediaItem> itemList in source )
+            foreach( IMediaItem item in source )
             {
-                progressBar.Maximum += (itemList.Count * 100);
+                progressBar.Maximum += 100;
             }
 
             workerThread.RunWorkerAsync();
@@ -245,7 +246,7 @@ namespace Cyrofen.GoldenGate.Share.Email
             {
                 return 1;
             }
-            else if (lastErrorMessage.Equals(ResourceLoader.LoadString("UserInterrupt")))
+            else if (lastErrorMessage.Equals(ResourceLoader.LoadString("UserInterruptsProcedure")))
             {
                 target.Clear();
                 //It is a work around

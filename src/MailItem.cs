@@ -260,9 +260,8 @@ namespace Cyrofen.GoldenGate.Share.Email
                 {
                     string filename = System.IO.Path.GetFileName(this.localPath);
                     // Drops the extension, so "a.png" becomes "a" and the thumbnail file is
-                    // "a_t.jpg" in the temp folder. A name with no dot makes LastIndexOf return -1
-                    // and Substring throws.
-                    filename = filename.Substring(0, filename.LastIndexOf('.'));
+                    // "a_t.jpg" in the temp folder.
+                    filename = System.IO.Path.GetFileNameWithoutExtension(filename);
                     filename = ExternalService.GetInstance().TempPath + filename + "_t.jpg";
                     EngineModel.GetInstance().SaveImageSourceAsJpegFile(filename, this.SourceItem.BigThumbnail);
                     return filename;

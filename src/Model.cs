@@ -982,6 +982,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                     workerThread.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(workerThread_RunWorkerCompleted);
                     workerThread = null;
                     progressBar.CancelClick -= new System.EventHandler(this.progressBar_CancelClick);
+                    progressBar.Opened -= new System.EventHandler(progressBar_Opened);
                     progressBar.Maximum = 100;
 
                     // Errors are detected by comparing against the "No error" sentinel, not by
@@ -1045,6 +1046,8 @@ namespace Cyrofen.GoldenGate.Share.Email
 
         private void workerThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                lastErrorMessage = e.Error.Message;
             progressBar.Close();
             TraceEx.WriteLine("WorkerThread has been completed, and the progress bar is closed.", ResourceLoader.LoadString("ProjectTitle"));
         }
@@ -1240,7 +1243,6 @@ namespace Cyrofen.GoldenGate.Share.Email
                         PluginCommon.IPrintableService pageService = item.MediaServiceProvider.GetService(typeof(PluginCommon.IPrintableService)) as PluginCommon.IPrintableService;
                         if (pageService == null)
                         {
-                            totalSize = 0;
                             continue;
                         }
 
@@ -1260,7 +1262,9 @@ namespace Cyrofen.GoldenGate.Share.Email
                             int horizonPixel = (int)(pageService.UserPrintSetting.DPI * pageService.UserPrintSetting.PageWidthByInch);
                             int verticalPixel = (int)(pageService.UserPrintSetting.DPI * pageService.UserPrintSetting.PageHeightByInch);
                             int imageArea = (int)((double)verticalPixel * (double)horizonPixel) / (boundedLength * boundedLength);
-                            imageArea = (int)Math.Pow(imageArea, 0.5);
+                            // A page that already fits in the bound is not resized, so its root
+                            // counts as 1, as for a page up to four times the bound's area.
+                            imageArea = Math.Max(1, (int)Math.Pow(imageArea, 0.5));
                             jpgCoefficient = 0.1 / imageArea;
                         }
                         totalSize += pageService.TotalPageCount * (pageService.UserPrintSetting.DPI.Value * pageService.UserPrintSetting.PageHeightByInch) *
