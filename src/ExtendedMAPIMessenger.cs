@@ -86,6 +86,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                              TraceEx.WriteLine("Extended MAPI can't be initialized. Error code is " + error);
                             break;
                     }
+                    ExtendedMAPITerminate(extendedMAPI);
                     throw new Exception(errorMessage);
                 }
                 return true;

@@ -26,8 +26,7 @@ namespace Cyrofen.GoldenGate.Share.Email
     }
 
     /// <summary>
-    /// True gives Visible. ConvertBack still returns true for values other than Visible, so a round
-    /// trip through it gives the opposite value.
+    /// True gives Visible, and ConvertBack gives true for Visible.
     /// </summary>
     class Bool2VisibilityConverter_Opposite : IValueConverter
     {
@@ -40,7 +39,7 @@ namespace Cyrofen.GoldenGate.Share.Email
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (bool)((System.Windows.Visibility)value != System.Windows.Visibility.Visible);
+            return (bool)((System.Windows.Visibility)value == System.Windows.Visibility.Visible);
         }
 
         #endregion

@@ -164,7 +164,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                         new MailAddress(dataModel.Account);
                 this.mailMessage.From = addressFrom;
 
-                String toAddress = String.Empty;
+                List<String> toAddress = new List<String>();
                 foreach (String item in dataModel.ToList)
                 {
                     if (item.Trim().Length != 0 && !toAddress.Contains(item))
@@ -172,7 +172,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                         MailAddress eachToAddress =
                             new MailAddress(item);
                         mailMessage.To.Add(eachToAddress);
-                        toAddress += item;
+                        toAddress.Add(item);
                     }
                 }
 
@@ -355,14 +355,14 @@ namespace Cyrofen.GoldenGate.Share.Email
                          RegexOptions.IgnoreCase);
                 result = Regex.Replace(result, @"(<( )*(/)( )*script( )*>)", "</script>",
                          RegexOptions.IgnoreCase);
-                result = Regex.Replace(result, "(<script>).*(</script>)", string.Empty,
+                result = Regex.Replace(result, "(<script>).*?(</script>)", string.Empty,
                          RegexOptions.IgnoreCase);
 
                 result = Regex.Replace(result, @"<( )*style([^>])*>", "<style>",
                          RegexOptions.IgnoreCase);
                 result = Regex.Replace(result, @"(<( )*(/)( )*style( )*>)", "</style>",
                          RegexOptions.IgnoreCase);
-                result = Regex.Replace(result, "(<style>).*(</style>)", string.Empty,
+                result = Regex.Replace(result, "(<style>).*?(</style>)", string.Empty,
                          RegexOptions.IgnoreCase);
 
                 result = Regex.Replace(result, @"<( )*td([^>])*>", "\t",

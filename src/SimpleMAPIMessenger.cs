@@ -91,8 +91,9 @@ namespace Cyrofen.GoldenGate.Share.Email
                     // call.
                     EngineModel.GetInstance().ToShortPathName(data.LocalPath, out sbText);
 
-                    // The return value is ignored; only a managed exception makes Initialize fail.
-                    SimpleMAPIAttach(this.simpleMAPI, sbText.ToString());
+                    // A failed attach makes Initialize fail, with the native error code.
+                    if (SimpleMAPIAttach(this.simpleMAPI, sbText.ToString()) == 0)
+                        throw new Exception("Simple MAPI gets the error code: " + SimpleMAPIGetLastError(simpleMAPI));
                 }
 
                 foreach (MailItem data in this.dataModel.EmbedList)
@@ -100,7 +101,8 @@ namespace Cyrofen.GoldenGate.Share.Email
                     attachedfile = data.LocalPath;
                     sbText = null;
                     EngineModel.GetInstance().ToShortPathName(data.LocalPath, out sbText);
-                    SimpleMAPIAttach(this.simpleMAPI, sbText.ToString());
+                    if (SimpleMAPIAttach(this.simpleMAPI, sbText.ToString()) == 0)
+                        throw new Exception("Simple MAPI gets the error code: " + SimpleMAPIGetLastError(simpleMAPI));
                 }
                 return true;
             }

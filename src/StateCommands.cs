@@ -26,7 +26,7 @@ namespace Cyrofen.GoldenGate.Share.Email
         public static RoutedCommand DeleteEmbedCommand = new RoutedCommand("DeleteEmbedCommand", typeof(EpistolizingCommand));
         public static RoutedCommand LetterWidthChangedCommand = new RoutedCommand("LetterWidthChangedCommand", typeof(EpistolizingCommand));
         public static RoutedCommand DeleteSelectionTextCommand = new RoutedCommand("DeleteSelectionTextCommand", typeof(EpistolizingCommand));
-        public static RoutedCommand ClearDataReferenceCommand = new RoutedCommand("ClearDataReferenceCommand", typeof(SettingCommand));
+        public static RoutedCommand ClearDataReferenceCommand = new RoutedCommand("ClearDataReferenceCommand", typeof(EpistolizingCommand));
         public static RoutedCommand SetFlowdocumentCommand = new RoutedCommand("SetFlowdocumentCommand", typeof(EpistolizingCommand));
         public static RoutedCommand SetCaretCommand = new RoutedCommand("SetCaretCommand", typeof(EpistolizingCommand));
         public static RoutedCommand SetContactsListCommand = new RoutedCommand("SetContactsListCommand", typeof(EpistolizingCommand));
