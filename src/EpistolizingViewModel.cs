@@ -547,10 +547,10 @@ namespace Cyrofen.GoldenGate.Share.Email
 
         private void RequestNonFrameworkElementBindingCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RichTextBox sender_RichTextBox = (e.Parameter as ObriraParameter).RTB;
-            FlowDocument sender_FlowDocument = (e.Parameter as ObriraParameter).FD;
-            ScrollViewer sender_ScrollViewer = (e.Parameter as ObriraParameter).SV;
-            Grid sender_Grid = (e.Parameter as ObriraParameter).GD;
+            RichTextBox sender_RichTextBox = (e.Parameter as LetterLayoutParameter).RTB;
+            FlowDocument sender_FlowDocument = (e.Parameter as LetterLayoutParameter).FD;
+            ScrollViewer sender_ScrollViewer = (e.Parameter as LetterLayoutParameter).SV;
+            Grid sender_Grid = (e.Parameter as LetterLayoutParameter).GD;
 
             double maxWidth = 0;
             foreach (MailItem mailItem in model.EmbedList)

@@ -9,7 +9,7 @@ namespace Cyrofen.GoldenGate.Share.Email.View
     /// Bundles the rich text box, its document, scroll viewer and grid so they can be handed around
     /// as one argument.
     /// </summary>
-    public class ObriraParameter
+    public class LetterLayoutParameter
     {
         RichTextBox richTextBox;
         FlowDocument flowDocument;
@@ -29,7 +29,7 @@ namespace Cyrofen.GoldenGate.Share.Email.View
         /// Stores the four references as given with no null checks; the getters return exactly what
         /// was passed.
         /// </summary>
-        public ObriraParameter(RichTextBox richTextBox, FlowDocument flowDocument, ScrollViewer scrollViewer, Grid grid)
+        public LetterLayoutParameter(RichTextBox richTextBox, FlowDocument flowDocument, ScrollViewer scrollViewer, Grid grid)
         {
             this.richTextBox = richTextBox;
             this.flowDocument = flowDocument;
