@@ -5,10 +5,10 @@ using System.Globalization;
 namespace Cyrofen.GoldenGate.Share.Email
 {
     /// <summary>
-    /// Inverted despite the name: false gives Visible and true gives Collapsed. ConvertBack returns
-    /// true for any value other than Visible, which matches that inversion.
+    /// False gives Visible and true gives Collapsed. ConvertBack returns true for any value other
+    /// than Visible, which matches that inversion.
     /// </summary>
-    class Bool2VisibilityConverter : IValueConverter
+    class Bool2VisibilityConverter_Opposite : IValueConverter
     {
         #region IValueConverter Members
         
@@ -19,7 +19,7 @@ namespace Cyrofen.GoldenGate.Share.Email
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (bool)((System.Windows.Visibility)value != System.Windows.Visibility.Visible);
+            return (System.Windows.Visibility)value != System.Windows.Visibility.Visible;
         }
 
         #endregion
@@ -28,7 +28,7 @@ namespace Cyrofen.GoldenGate.Share.Email
     /// <summary>
     /// True gives Visible, and ConvertBack gives true for Visible.
     /// </summary>
-    class Bool2VisibilityConverter_Opposite : IValueConverter
+    class Bool2VisibilityConverter : IValueConverter
     {
         #region IValueConverter Members
         
@@ -39,7 +39,7 @@ namespace Cyrofen.GoldenGate.Share.Email
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (bool)((System.Windows.Visibility)value == System.Windows.Visibility.Visible);
+            return (System.Windows.Visibility)value == System.Windows.Visibility.Visible;
         }
 
         #endregion
@@ -84,7 +84,7 @@ namespace Cyrofen.GoldenGate.Share.Email
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (int)((System.Windows.Visibility)value == System.Windows.Visibility.Visible ? 1 : 0);
+            return (System.Windows.Visibility)value == System.Windows.Visibility.Visible ? 1 : 0;
         }
 
         #endregion
