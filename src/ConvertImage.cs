@@ -169,7 +169,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                     throw new OperationCanceledException(ResourceLoader.LoadString("UserInterruptsProcedure"));
                 }
 
-                string src = ((IMediaBase)itemSource).Uri;
+                string src = itemSource.Uri;
                 FileInfo srcInfo = new FileInfo(src);
                 TraceEx.WriteLine(
                     @"Converting now... (Checking if the file is zero size or not exists.)",
@@ -182,7 +182,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 }
 
                 // get src image name from URI, IMediaBase.URI gives the full path
-                string fileName = Path.GetFileName(((IMediaBase)itemSource).Uri);
+                string fileName = Path.GetFileName(itemSource.Uri);
                 // destination temporary image
                 string dst = ExternalService.GetInstance().TempPath;
                 TraceEx.WriteLine(
@@ -193,7 +193,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 if ((dst.Length + fileName.Length) >= EngineModel.GetInstance().MAX_PATH)
                 {                    
                     System.Text.StringBuilder shortName = null;
-                    EngineModel.GetInstance().ToShortPathName(((IMediaBase)itemSource).Uri, out shortName);
+                    EngineModel.GetInstance().ToShortPathName(itemSource.Uri, out shortName);
                     fileName = Path.GetFileName(shortName.ToString());
                 }
 
@@ -205,7 +205,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 Directory.CreateDirectory(dst);
                 dst += fileName + ".jpg";
                 
-                imageSource = new UFIOImageItem(((IMediaBase)itemSource).Uri);
+                imageSource = new UFIOImageItem(itemSource.Uri);
                 if (imageSource == null)
                 {     
                     TraceEx.WriteLine(
@@ -278,7 +278,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                     TraceEx.WriteLine(
                         @"Converting now... (Image not saved. Error code: " + imageSource.ErrInfo.GetLastErrCode() + @")",
                         ResourceLoader.LoadString("ProjectTitle"));
-                    throw new FileNotFoundException(string.Format(ResourceLoader.LoadString("FailConvertFile"), ((IMediaBase)itemSource).Uri));
+                    throw new FileNotFoundException(string.Format(ResourceLoader.LoadString("FailConvertFile"), itemSource.Uri));
                 }
                 else
                 {
@@ -288,7 +288,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 }
 
                 // Progress is reported as 50 twice, once after saving and once at the end.
-                OnProgressChanged(50, string.Format(ResourceLoader.LoadString("ConvertingPhoto"), ((IMediaBase)itemSource).Uri));               
+                OnProgressChanged(50, string.Format(ResourceLoader.LoadString("ConvertingPhoto"), itemSource.Uri));               
 
                 FileInfo convertedImgFile = new FileInfo(dst);
                 if (!convertedImgFile.Exists)
@@ -296,7 +296,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                     TraceEx.WriteLine(
                         @"Converting now... (Image saved but not exist.)",
                         ResourceLoader.LoadString("ProjectTitle"));
-                    throw new FileNotFoundException(string.Format(ResourceLoader.LoadString("FailConvertFile"), ((IMediaBase)itemSource).Uri));
+                    throw new FileNotFoundException(string.Format(ResourceLoader.LoadString("FailConvertFile"), itemSource.Uri));
                 }
 
                 // A file that exists but is empty is still a failed conversion.
@@ -316,7 +316,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 // item is made and before anything reads from it.
                 itemTarget.LocalPath = dst;
 
-                OnProgressChanged(50, string.Format(ResourceLoader.LoadString("ConvertingPhoto"), ((IMediaBase)itemSource).Uri));
+                OnProgressChanged(50, string.Format(ResourceLoader.LoadString("ConvertingPhoto"), itemSource.Uri));
             }
             catch (InvalidDataException e)
             {

@@ -161,7 +161,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 }
 
                 // Get presentation interface
-                IPrintableService presentation = ((IMediaBase)itemSource).MediaServiceProvider.GetService(typeof(IPrintableService)) as IPrintableService;
+                IPrintableService presentation = itemSource.MediaServiceProvider.GetService(typeof(IPrintableService)) as IPrintableService;
                 presentation.PrintPreview = false;
 
                 OnProgressChanged(0, ResourceLoader.LoadString("ConvertingProjects"));

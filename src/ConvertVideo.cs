@@ -166,7 +166,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 // unchanged.
                 itemTarget.LocalPath = itemSource.Uri;
                 // The whole job is done in one step, so progress goes straight to 100.
-                OnProgressChanged(100, string.Format(ResourceLoader.LoadString("ConvertingPhoto"), ((IMediaBase)itemSource).Uri));
+                OnProgressChanged(100, string.Format(ResourceLoader.LoadString("ConvertingPhoto"), itemSource.Uri));
             }
             catch (Exception e)
             {

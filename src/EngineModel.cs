@@ -328,7 +328,7 @@ namespace Cyrofen.GoldenGate.Share.Email
             if (longName == string.Empty)
                 return false;               
                         
-            shortNameBuffer = new StringBuilder((int)MAX_PATH);            
+            shortNameBuffer = new StringBuilder(MAX_PATH);            
             // The capacity must fit in 16 bits, or ToUInt16 throws.
             uint bufferSize = Convert.ToUInt16(shortNameBuffer.Capacity);
             uint result = GetShortPathName(longName, shortNameBuffer, bufferSize);
@@ -449,7 +449,7 @@ namespace Cyrofen.GoldenGate.Share.Email
             {
                  ratio = 1;
             }
-            int result = (int)Math.Round((double)(sourceWidth * ratio));
+            int result = (int)Math.Round(sourceWidth * ratio);
             return result;
         }
 

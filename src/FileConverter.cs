@@ -283,7 +283,7 @@ namespace Cyrofen.GoldenGate.Share.Email
             // Each report is added to a running total, so actions must report increments rather
             // than absolute values. For example, reports of 30 and 70 for one item move the bar by
             // 100.
-            progressStep += (double)e.ProgressPercentage;
+            progressStep += e.ProgressPercentage;
             progressBar.UpdateProgress((int)progressStep, (string)e.UserState);
             autoResetEvent.Set();
 
@@ -353,7 +353,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                             default:
                                 throw new NotSupportedException(String.Format(
                                     ResourceLoader.LoadString("FileFormatNotSupported"),
-                                    (itemSource as IMediaBase).Uri));
+                                    itemSource.Uri));
                         }
                         // Register delegate
                         convertAction[itemSource.MediaType].ReportProgress += 
@@ -396,7 +396,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                     {
                         throw new Exception(String.Format(
                             ResourceLoader.LoadString("FailConvertFile"),
-                            (itemSource as IMediaBase).Uri));
+                            itemSource.Uri));
                     }
 
                     TraceEx.WriteLine("Converted item is added", ResourceLoader.LoadString("ProjectTitle"));

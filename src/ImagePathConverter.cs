@@ -21,9 +21,8 @@ namespace Cyrofen.GoldenGate.Share.Email
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A value that is not an IMediaItem leaves iitem null and the switch throws.
-            IMediaItem iitem = (value as IMediaItem);
+            IMediaItem iitem = value as IMediaItem;
             BitmapImage img = new BitmapImage();
-            Image imgview = new Image();
             switch (iitem.MediaType)
             {
                 case MediaType.Image:
@@ -35,9 +34,9 @@ namespace Cyrofen.GoldenGate.Share.Email
                     img.EndInit();
                     return img;
                 case MediaType.Video:
-                    return (iitem as IMediaItem).BigThumbnail;                    
+                    return iitem.BigThumbnail;                    
                 case MediaType.Audio:
-                    return (iitem as IMediaItem).BigThumbnail;
+                    return iitem.BigThumbnail;
                 default:
                     return null;
             }

@@ -18,7 +18,6 @@ namespace Cyrofen.GoldenGate.Share.Email
     {
         #region Data Members
 
-        PluginCommon.IMediaBase temp;
         IMessenger messenger = null;
 
         delegate bool SynchronizeFlowdocumentDelegate(MailItem item);
