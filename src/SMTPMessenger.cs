@@ -180,9 +180,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                 mailMessage.Body = dataModel.LetterHTML;
                 mailMessage.IsBodyHtml = true;
 
-                // A false result from IsOverLimitation means a limit was exceeded, not that the
-                // message is within limits.
-                if(!IsOverLimitation(mailMessage.To,mailMessage.Subject,mailMessage.Body))
+                if(!IsWithinLimitation(mailMessage.To,mailMessage.Subject,mailMessage.Body))
                 {
                     throw new Exception(ResourceLoader.LoadString("OverMailRestriction"));
                 }
@@ -554,7 +552,7 @@ namespace Cyrofen.GoldenGate.Share.Email
         /// Returns true when within limits: at most 100 recipients and a subject of at most 500
         /// characters. The body is not checked.
         /// </summary>
-        private bool IsOverLimitation(MailAddressCollection address, String subject, String Mailbody)
+        private bool IsWithinLimitation(MailAddressCollection address, String subject, String Mailbody)
         {
             if(address.Count > To_limitation)
             {
