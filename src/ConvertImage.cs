@@ -271,7 +271,7 @@ namespace Cyrofen.GoldenGate.Share.Email
                         ResourceLoader.LoadString("ProjectTitle"));
                 // A failed save stops the conversion, so a file left from an earlier conversion is
                 // not taken as its output; the file checks below catch a save that left no data.
-                bool success = imageSource.ResizeImageAndSaveAs(dst, (int)boxSize, UFIOIMG_FILE_FORMAT.UFIO_FORMAT_JPEG);
+                bool success = imageSource.ResizeImageAndSaveAs(dst, boxSize, UFIOIMG_FILE_FORMAT.UFIO_FORMAT_JPEG);
 
                 if (!success)
                 {

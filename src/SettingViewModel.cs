@@ -460,7 +460,7 @@ namespace Cyrofen.GoldenGate.Share.Email
             // The saved service is matched by name; with no match the first listed service is used.
             foreach (MailService item in serviceProviderList)
             {
-                if (item.Name == (string)registerRecord["MailService"])
+                if (item.Name == registerRecord["MailService"])
                 {
                     SelectedMailService = item;
                     break;
